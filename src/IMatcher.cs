@@ -1,0 +1,12 @@
+namespace prirolor
+{
+    public enum PatternType
+    {
+        Simple, Regex, WildCard
+    }
+
+    public interface IMatcher
+    {
+        bool IsMatch(string str);
+    }
+}

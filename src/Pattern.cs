@@ -1,0 +1,55 @@
+using System;
+
+namespace prirolor
+{
+    [Serializable]
+    public class Pattern : ICloneable
+    {
+        public string PatternString;
+        public PatternType PatternType = PatternType.WildCard;
+        public bool IgnoreCase = true;
+
+        public Pattern()
+        {
+        }
+
+        public Pattern(string p, PatternType t)
+        {
+            PatternString = p;
+            this.PatternType = t;
+        }
+
+        public Pattern Clone()
+        {
+            Pattern p = (Pattern)this.MemberwiseClone();
+            return (p);
+        }
+
+        object ICloneable.Clone()
+        {
+            return (Clone());
+        }
+
+        public override string ToString()
+        {
+            return (PatternString);
+        }
+
+        public IMatcher CreateMatcher()
+        {
+            switch (PatternType)
+            {
+                case PatternType.Simple:
+                    return new SimpleMatcher(PatternString, IgnoreCase);
+
+                case PatternType.Regex:
+                    return new RegexMatcher(PatternString, IgnoreCase);
+
+                case PatternType.WildCard:
+                    return new WildCardMatcher(PatternString, IgnoreCase);
+                default:
+                    return null;
+            }
+        }
+    }
+}

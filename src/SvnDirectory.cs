@@ -1,0 +1,19 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace prirolor
+{
+	class SvnDirectory
+	{
+		string path;
+
+		public SvnDirectory(string path)
+		{
+			this.path = path;
+			string dir = Path.Combine(path, ".svn");
+			string file = Path.Combine(dir, "entry");
+			var lines = File.ReadAllText(file, Encoding.UTF8).Split('\n');
+		}
+	}
+}
