@@ -5,6 +5,7 @@ using System.Threading;
 using Toolkit;
 using Toolkit.IO;
 using Toolkit.Threading;
+using Utility = Toolkit.IO.Utility;
 
 namespace prirolor
 {
@@ -1425,7 +1426,7 @@ namespace prirolor
             {
                 if (disposed) throw new ObjectDisposedException(GetType().ToString());
 
-                var ddEntry = System.IO.Path.Combine(deletedDir, relativePathLc);
+                var ddEntry = Utility.GetCorrectPath(System.IO.Path.Combine(deletedDir, relativePathLc));
 
                 if (deleteTime < deleteTimeLimit)
                 {
@@ -1467,7 +1468,7 @@ namespace prirolor
                 if (disposed) throw new ObjectDisposedException(GetType().ToString());
                 try
                 {
-                    string entry = System.IO.Path.Combine(deletedDir, relativePath);
+                    string entry = Utility.GetCorrectPath(System.IO.Path.Combine(deletedDir, relativePath));
                     if (Utility.IsDirectoryEmpty(entry))
                     {
                         Utility.DeleteDirectoryForce(entry, false);
