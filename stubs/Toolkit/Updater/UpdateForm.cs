@@ -38,7 +38,7 @@ namespace Toolkit.Updater
 			Controls.Add(resultTextBox);
 			Controls.Add(closeButton);
 			Shown += delegate { client.DownloadStringAsync(new Uri(configUrl)); };
-			FormClosed += delegate { client.CancelAsync(); };
+			FormClosed += delegate { client.CancelAsync(); client.Dispose(); };
 		}
 
 		/// <summary>
