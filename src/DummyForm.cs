@@ -433,7 +433,7 @@ namespace prirolor
 			string s = config.GetBackupDir();
 			if (Directory.Exists(s))
 			{
-				Process.Start(s);
+				StartShell(s);
 			}
 		}
 		private void 一時停止SToolStripMenuItem_Click(object sender, EventArgs e)
@@ -451,17 +451,32 @@ namespace prirolor
 		}
 		private void 実行ファイルのあるフォルダを開くMToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			Process.Start(Path.GetDirectoryName(Application.ExecutablePath));
+			StartShell(Path.GetDirectoryName(Application.ExecutablePath));
 		}
 
 		private void 配布サイトを開くWToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			Process.Start("http://downloads.example/backup-tool/");
+			StartShell("http://downloads.example/backup-tool/");
 		}
 
 		private void 作者へメールを送るEToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			Process.Start("http://contact.example/site/mail/");
+			StartShell("http://contact.example/site/mail/");
+		}
+
+		/// <summary>
+		/// フォルダやアドレスを既定のプログラムで開きます (Mono では xdg-open に渡す)。
+		/// </summary>
+		private static void StartShell(string path)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+			{
+				Process.Start("xdg-open", "\"" + path + "\"");
+			}
+			else
+			{
+				Process.Start(path);
+			}
 		}
 
 		private void ネットワーク更新設定OToolStripMenuItem_Click(object sender, EventArgs e)

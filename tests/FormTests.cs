@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -56,6 +58,30 @@ namespace bk.Tests
 
 				p.Form.Logger.Information("ステータスモニタのテスト");
 				RunningProgram.WaitFor(() => p.OnUiThread(() => log.Items.Cast<ListViewItem>().Any(i => i.SubItems[2].Text == "ステータスモニタのテスト")), "新しいログ");
+			}
+		}
+
+		[Fact]
+		public void OpenBackupFolderHandsTheFolderToXdgOpen()
+		{
+			using (var p = new RunningProgram().Start())
+			{
+				string bin = Path.Combine(p.Root, "bin");
+				string record = Path.Combine(p.Root, "xdg-open.txt");
+				Directory.CreateDirectory(bin);
+				File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$@\" >> '" + record + "'\n");
+				Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
+				string path = Environment.GetEnvironmentVariable("PATH");
+				Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + path);
+				try
+				{
+					p.Click("バックアップ先を開くBToolStripMenuItem");
+					RunningProgram.WaitFor(() => File.Exists(record) && File.ReadAllText(record) == p.BackupRoot + "\n", "xdg-open に渡したバックアップ先");
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable("PATH", path);
+				}
 			}
 		}
 

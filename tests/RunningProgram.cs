@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using prirolor;
@@ -88,6 +89,15 @@ namespace bk.Tests
 		public T OnUiThread<T>(Func<T> func)
 		{
 			return (T)Form.Invoke(func);
+		}
+
+		/// <summary>
+		/// トレイメニューの項目をクリックします。
+		/// </summary>
+		public void Click(string menuItemName)
+		{
+			var item = (ToolStripMenuItem)typeof(DummyForm).GetField(menuItemName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+			Form.Invoke((MethodInvoker)item.PerformClick);
 		}
 
 		public string Write(string relativePath, string text)
