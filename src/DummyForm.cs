@@ -401,7 +401,13 @@ namespace prirolor
 		private void 設定CToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			Process p = Process.GetCurrentProcess();
-			p.PriorityClass = ProcessPriorityClass.Normal;
+			try
+			{
+				p.PriorityClass = ProcessPriorityClass.Normal;
+			}
+			catch (System.ComponentModel.Win32Exception)
+			{
+			}
 
 			using (ConfigForm form = new ConfigForm(config))
 			{
@@ -685,6 +691,9 @@ namespace prirolor
 				p.PriorityClass = pr;
 			}
 			catch (System.PlatformNotSupportedException)
+			{
+			}
+			catch (System.ComponentModel.Win32Exception)
 			{
 			}
 		}

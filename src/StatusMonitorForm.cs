@@ -14,13 +14,12 @@ namespace prirolor
 		{
 			this.owner = owner;
 			InitializeComponent();
-
-			this.ShowInTaskbar = owner.Config.StatusMonitorShowInTaskbar;
-			this.TopMost = owner.Config.StatusMonitorShowZOrder == 2;
 		}
 
 		private void StatusMonitorForm_Load(object sender, EventArgs e)
 		{
+			this.ShowInTaskbar = owner.Config.StatusMonitorShowInTaskbar;
+			this.TopMost = owner.Config.StatusMonitorShowZOrder == 2;
 			this.Location = owner.Data.LogViewerLocation;
 			this.Size = owner.Data.LogViewerSize;
 			this.splitContainer1.SplitterDistance = owner.Data.StatusMonitorSplitter;

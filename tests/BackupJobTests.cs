@@ -12,8 +12,11 @@ namespace bk.Tests
 		[Fact]
 		public void MirrorCopiesNewFilesAndFoldersWithTimeAndAttributes()
 		{
-			using (var p = new RunningProgram().Start())
+			// Mono の監視は新しいフォルダを知らせた後で見始めるので、sub は起動前に作る
+			using (var p = new RunningProgram())
 			{
+				Directory.CreateDirectory(Path.Combine(p.Target, "sub"));
+				p.Start();
 				var time = new DateTime(2020, 1, 2, 3, 4, 5);
 				string source = p.Write(Path.Combine("sub", "a.txt"), "hello");
 				File.SetLastWriteTime(source, time);
@@ -28,7 +31,6 @@ namespace bk.Tests
 		[Fact]
 		public void RenameMovesTheBackupInsteadOfCopying()
 		{
-			// Mono の FileSystemWatcher はファイルの名前変更を削除と作成で知らせるので、Renamed の届くフォルダで確かめる
 			using (var p = new RunningProgram())
 			{
 				p.Write(Path.Combine("dir", "in.txt"), "in dir");

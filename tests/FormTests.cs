@@ -47,14 +47,16 @@ namespace bk.Tests
 		{
 			using (var p = new RunningProgram())
 			{
-				p.Config.StatusMonitorOnStartup = true;
 				p.Start();
+				p.Form.Config.StatusMonitorShowZOrder = 2; // 最前面: 起動後の設定変更も表示時に効く
+				p.Click("ステータスモニタの表示LToolStripMenuItem");
 				var monitor = p.OnUiThread(() => p.Form.OwnedForms.OfType<StatusMonitorForm>().Single());
 				var observers = Find<ListView>(monitor, "observerListView");
 				var log = Find<ListView>(monitor, "logListView");
 
 				RunningProgram.WaitFor(() => p.OnUiThread(() => observers.Items.Count == 1 && observers.Items[0].SubItems[2].Text == "監視中"), "監視の一覧");
 				Assert.Equal(p.Name, p.OnUiThread(() => observers.Items[0].Text));
+				Assert.True(p.OnUiThread(() => monitor.TopMost));
 
 				p.Form.Logger.Information("ステータスモニタのテスト");
 				RunningProgram.WaitFor(() => p.OnUiThread(() => log.Items.Cast<ListViewItem>().Any(i => i.SubItems[2].Text == "ステータスモニタのテスト")), "新しいログ");
