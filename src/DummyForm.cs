@@ -638,7 +638,7 @@ namespace prirolor
 
 		private void UpdateControls()
 		{
-			this.Invoke((MethodInvoker)(() =>
+			this.BeginInvoke((MethodInvoker)(() =>
 				{
 					try
 					{

@@ -12,7 +12,7 @@ namespace prirolor
 		{
 			this.path = path;
 			string dir = Path.Combine(path, ".svn");
-			string file = Path.Combine(dir, "entry");
+			string file = Path.Combine(dir, "entries");
 			var lines = File.ReadAllText(file, Encoding.UTF8).Split('\n');
 		}
 	}

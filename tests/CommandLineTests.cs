@@ -1,3 +1,6 @@
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using prirolor;
 using Xunit;
 
@@ -19,6 +22,27 @@ namespace bk.Tests
 				Program.Main(new[] { "/close" });
 				RunningProgram.WaitFor(() => p.Form.IsDisposed, "終了");
 				Assert.Equal(0, Data.Deserialize().WindowHandle);
+			}
+		}
+
+		[Fact]
+		public void RescanWhileTheDelayedStartResumesDoesNotHang()
+		{
+			using (var p = new RunningProgram().Start())
+			{
+				p.Click("一時停止SToolStripMenuItem");
+				var rescanned = new ManualResetEventSlim();
+				p.Form.BeginInvoke((MethodInvoker)(() =>
+				{
+					// 開始遅延が明けてプールスレッドが Resume する間に、利用者が再スキャンを押す
+					var resume = typeof(DummyForm).GetMethod("Resume", BindingFlags.NonPublic | BindingFlags.Instance);
+					new Thread(() => resume.Invoke(p.Form, null)) { IsBackground = true }.Start();
+					Thread.Sleep(1000);
+					p.Click("再スキャンUToolStripMenuItem");
+					rescanned.Set();
+				}));
+				Assert.True(rescanned.Wait(10000), "再スキャンが終わらない");
+				Assert.Single(p.Form.Observers);
 			}
 		}
 	}

@@ -122,7 +122,7 @@ namespace bk.Tests
 		public void Dispose()
 		{
 			if (Form != null && !Form.IsDisposed)
-				Form.Invoke((MethodInvoker)Form.Close);
+				Form.BeginInvoke((MethodInvoker)Form.Close);
 			if (thread != null)
 				thread.Join(10000);
 			try
