@@ -9,7 +9,6 @@ using bk.Properties;
 using Toolkit.Updater;
 using Toolkit.Threading;
 using Toolkit.App;
-using C = System.Collections.Specialized.NameValueCollection;
 
 namespace prirolor
 {
@@ -543,8 +542,8 @@ namespace prirolor
 		private bool IsDirChanged(Config newConfig)
 		{
 			string currentDir = config.GetBackupDir();
-			string newsDir = newConfig.GetBackupDir();
-			return currentDir.ToLower() != newsDir.ToLower();
+			string newDir = newConfig.GetBackupDir();
+			return currentDir.ToLower() != newDir.ToLower();
 		}
 		private bool IsItemChanged(Config newConfig)
 		{
@@ -700,16 +699,16 @@ namespace prirolor
 
 		protected override void WndProc(ref Message m)
 		{
-			if (m.Msg == 0x8000) // WM_APP
+			if (m.Msg == Program.WM_APPMSG)
 			{
-				if (m.WParam.ToInt32() == 292846457)
+				if (m.WParam.ToInt32() == Program.WM_APPMSG_WPARAM)
 				{
 					switch (m.LParam.ToInt32())
 					{
-						case 349784726:
+						case Program.WM_APPMSG_SUSPEND:
 							Suspend();
 							return;
-						case 864855233:
+						case Program.WM_APPMSG_RESUME:
 							Resume();
 							break;
 					}

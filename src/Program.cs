@@ -26,8 +26,8 @@ namespace prirolor
 						{
 							try
 							{
-								var cfg = Data.Deserialize();
-								new Toolkit.Windows.Window((IntPtr)cfg.WindowHandle).PostMessage((int)WindowsMessages.CLOSE, IntPtr.Zero, IntPtr.Zero);
+								var data = Data.Deserialize();
+								new Toolkit.Windows.Window((IntPtr)data.WindowHandle).PostMessage((int)WindowsMessages.CLOSE, IntPtr.Zero, IntPtr.Zero);
 							}
 							catch
 							{
@@ -38,8 +38,8 @@ namespace prirolor
 						{
 							try
 							{
-								var cfg = Data.Deserialize();
-								new Toolkit.Windows.Window((IntPtr)cfg.WindowHandle).PostMessage(WM_APPMSG, (IntPtr)WM_APPMSG_WPARAM, (IntPtr)WM_APPMSG_SUSPEND);
+								var data = Data.Deserialize();
+								new Toolkit.Windows.Window((IntPtr)data.WindowHandle).PostMessage(WM_APPMSG, (IntPtr)WM_APPMSG_WPARAM, (IntPtr)WM_APPMSG_SUSPEND);
 							}
 							catch
 							{
@@ -50,8 +50,8 @@ namespace prirolor
 						{
 							try
 							{
-								var cfg = Data.Deserialize();
-								new Toolkit.Windows.Window((IntPtr)cfg.WindowHandle).PostMessage(WM_APPMSG, (IntPtr)WM_APPMSG_WPARAM, (IntPtr)WM_APPMSG_RESUME);
+								var data = Data.Deserialize();
+								new Toolkit.Windows.Window((IntPtr)data.WindowHandle).PostMessage(WM_APPMSG, (IntPtr)WM_APPMSG_WPARAM, (IntPtr)WM_APPMSG_RESUME);
 							}
 							catch
 							{
