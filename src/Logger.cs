@@ -10,9 +10,9 @@ namespace prirolor
 	{
 		private LogDataItem item;
 
-		public LogEventArgs(LogDataItem t)
+		public LogEventArgs(LogDataItem item)
 		{
-			this.item = t;
+			this.item = item;
 		}
 
 		public LogDataItem Item
@@ -23,7 +23,6 @@ namespace prirolor
 
 	public class Logger
 	{
-		private EventHandler<LogEventArgs> h;
 		private LogData data = new LogData();
 
 		public Logger()
@@ -76,36 +75,11 @@ namespace prirolor
 				this.data.Serialize();
 			}
 
-			var h = this.h;
+			var h = this.LogAdded;
 			if (h != null)
 				h(this, new LogEventArgs(item));
 		}
 
-		public event EventHandler<LogEventArgs> LogAdded
-		{
-			add
-			{
-				EventHandler<LogEventArgs> h2 = this.h;
-				EventHandler<LogEventArgs> h3;
-				do
-				{
-					h3 = h2;
-					EventHandler<LogEventArgs> h4 = (EventHandler<LogEventArgs>)Delegate.Combine(h3, value);
-					h2 = Interlocked.CompareExchange<EventHandler<LogEventArgs>>(ref this.h, h4, h3);
-				} while (h2 != h3);
-
-			}
-			remove
-			{
-				EventHandler<LogEventArgs> h2 = this.h;
-				EventHandler<LogEventArgs> h3;
-				do
-				{
-					h3 = h2;
-					EventHandler<LogEventArgs> h4 = (EventHandler<LogEventArgs>)Delegate.Remove(h3, value);
-					h2 = Interlocked.CompareExchange<EventHandler<LogEventArgs>>(ref this.h, h4, h3);
-				} while (h2 != h3);
-			}
-		}
+		public event EventHandler<LogEventArgs> LogAdded;
 	}
 }
