@@ -32,12 +32,12 @@ namespace prirolor
         /// <summary>
         /// ディレクトリバックアップを行うインスタンスを作成します。
         /// </summary>
-        /// <param name="v">バックアップ情報</param>
-        /// <param name="o">取り纏めオブジェクト</param>
-        public DirectoryObserver(Item v, DummyForm o)
+        /// <param name="item">バックアップ情報</param>
+        /// <param name="owner">取り纏めオブジェクト</param>
+        public DirectoryObserver(Item item, DummyForm owner)
         {
-            owner = o;
-            item = v.Clone();
+            this.owner = owner;
+            this.item = item.Clone();
 
             // イベント購読
             workerThread.UnhandledException += workerThread_UnhandledException;
@@ -202,8 +202,6 @@ namespace prirolor
             {
                 try
                 {
-                    #region foreach body
-
                     if (disposed) throw new ObjectDisposedException(GetType().ToString());
 
                     string relativePath = Utility.GetRelativeSubPath(targetEntry, targetDir);
@@ -226,8 +224,6 @@ namespace prirolor
                             }
                         }
                     }
-
-                    #endregion
                 }
                 catch (ObjectDisposedException)
                 {
@@ -254,8 +250,6 @@ namespace prirolor
             {
                 try
                 {
-                    #region foreach body
-
                     if (disposed) throw new ObjectDisposedException(GetType().ToString());
 
                     if (!IsMatchPatterns(srcEntry)) continue;
@@ -281,8 +275,6 @@ namespace prirolor
 
                         AddWorkDelayed(CreateUpdateWork(relativePath));
                     }
-
-                    #endregion
                 }
                 catch (ObjectDisposedException)
                 {
@@ -420,8 +412,6 @@ namespace prirolor
                 var newMatched = IsMatchPatterns(newPath);
                 var oldMatched = IsMatchPatterns(oldPath);
 
-                #region if block
-
                 if (newMatched)
                 {
                     if (oldMatched)
@@ -446,8 +436,6 @@ namespace prirolor
                         AddWorkDelayed(CreateDeleteWork(oldRelativePath));
                     }
                 }
-
-                #endregion
             }
             catch (ObjectDisposedException)
             {
@@ -475,8 +463,6 @@ namespace prirolor
 
                 var rpath = Utility.GetRelativeSubPath(path, TargetDir);
 
-                #region if block
-
                 if (Directory.Exists(path))
                 {
                     string backup = System.IO.Path.Combine(BackupDir, rpath);
@@ -495,8 +481,6 @@ namespace prirolor
                         AddWorkDelayed(CreateUpdateWork(rpath));
                     }
                 }
-
-                #endregion
             }
             catch (ObjectDisposedException)
             {
@@ -721,8 +705,6 @@ namespace prirolor
         /// </summary>
         private void Suspend()
         {
-            #region if block
-
             if (!suspend)
             {
                 suspend = true;
@@ -740,8 +722,6 @@ namespace prirolor
                     ev(this, EventArgs.Empty);
                 }
             }
-
-            #endregion
         }
 
         /// <summary>
@@ -749,8 +729,6 @@ namespace prirolor
         /// </summary>
         private void Resume()
         {
-            #region if block
-
             if (suspend)
             {
                 suspend = false;
@@ -774,8 +752,6 @@ namespace prirolor
                     ev(this, EventArgs.Empty);
                 }
             }
-
-            #endregion
         }
 
         /// <summary>
@@ -843,14 +819,10 @@ namespace prirolor
                 {
                     if (owner.disposed) return;
 
-                    #region if block
-
                     if (CanWork())
                     {
                         InnerDoWork(sender);
                     }
-
-                    #endregion
                 }
                 catch (ObjectDisposedException)
                 {
@@ -878,8 +850,6 @@ namespace prirolor
             /// </summary>
             private void RegisterRetry(WorkerThread sender, Exception ex)
             {
-                #region if blocks
-
                 if (CanWork())
                 {
                     if (retryCount < 4)
@@ -893,8 +863,6 @@ namespace prirolor
                         owner.owner.Logger.Warning(GetRetryOverMessage(), ex);
                     }
                 }
-
-                #endregion
             }
 
             /// <summary>
@@ -1017,11 +985,11 @@ namespace prirolor
 
             protected override bool CanWork()
             {
-                string oldSrcEntry = System.IO.Path.Combine(owner.BackupDir, relativePathOld);
+                string oldTargetEntry = System.IO.Path.Combine(owner.BackupDir, relativePathOld);
                 string newSrcEntry = System.IO.Path.Combine(owner.TargetDir, relativePath);
 
                 // どちらかのファイルが存在していれば稼働
-                return File.Exists(oldSrcEntry) || File.Exists(newSrcEntry);
+                return File.Exists(oldTargetEntry) || File.Exists(newSrcEntry);
             }
 
             protected override string GetRetryOverMessage()
@@ -1060,11 +1028,11 @@ namespace prirolor
 
             protected override bool CanWork()
             {
-                string oldSrcEntry = System.IO.Path.Combine(owner.BackupDir, relativePathOld);
+                string oldTargetEntry = System.IO.Path.Combine(owner.BackupDir, relativePathOld);
                 string newSrcEntry = System.IO.Path.Combine(owner.TargetDir, relativePath);
 
                 // どちらかのディレクトリが存在していれば稼働
-                return Directory.Exists(oldSrcEntry) || Directory.Exists(newSrcEntry);
+                return Directory.Exists(oldTargetEntry) || Directory.Exists(newSrcEntry);
             }
 
             protected override string GetRetryOverMessage()
@@ -1097,10 +1065,10 @@ namespace prirolor
 
             protected override bool CanWork()
             {
-                string srcEntry = System.IO.Path.Combine(owner.BackupDir, relativePath);
+                string targetEntry = System.IO.Path.Combine(owner.BackupDir, relativePath);
 
                 // 指定されたファイルが存在する場合は作業可能として稼働
-                return File.Exists(srcEntry);
+                return File.Exists(targetEntry);
             }
 
             protected override string GetRetryOverMessage()
@@ -1128,10 +1096,10 @@ namespace prirolor
 
             protected override bool CanWork()
             {
-                string srcEntry = System.IO.Path.Combine(owner.BackupDir, relativePath);
+                string targetEntry = System.IO.Path.Combine(owner.BackupDir, relativePath);
 
                 // 指定されたディレクトリが存在する場合は作業可能として稼働
-                return Directory.Exists(srcEntry);
+                return Directory.Exists(targetEntry);
             }
 
             protected override string GetRetryOverMessage()
@@ -1513,12 +1481,12 @@ namespace prirolor
                 }
                 owner.DbClient.AddDeleted(item.SaveDirectoryName, relativePath, DateTime.Now, relativePath);
 
-                foreach (var entry1 in Directory.GetFileSystemEntries(entry))
+                foreach (var childEntry in Directory.GetFileSystemEntries(entry))
                 {
-                    var relativePath1 = Utility.GetRelativeSubPath(entry1, targetDir);
+                    var childRelativePath = Utility.GetRelativeSubPath(childEntry, targetDir);
                     try
                     {
-                        MoveToDeleted(relativePath1);
+                        MoveToDeleted(childRelativePath);
                     }
                     catch (ObjectDisposedException)
                     {
@@ -1526,18 +1494,18 @@ namespace prirolor
                     }
                     catch (Exception ex)
                     {
-                        owner.Logger.Warning("削除失敗: " + entry1, ex);
+                        owner.Logger.Warning("削除失敗: " + childEntry, ex);
                     }
                 }
                 Directory.Delete(entry, false);
             }
             else if (File.Exists(entry))
             {
-                var relativePath2 = GetNumberedName(relativePath, deleteDir);
-                var newEntry = System.IO.Path.Combine(deleteDir, relativePath2);
+                var numberedRelativePath = GetNumberedName(relativePath, deleteDir);
+                var newEntry = System.IO.Path.Combine(deleteDir, numberedRelativePath);
                 Directory.CreateDirectory(System.IO.Path.GetDirectoryName(newEntry));
                 Utility.MoveFileForce(entry, newEntry);
-                owner.DbClient.AddDeleted(item.SaveDirectoryName, relativePath2, DateTime.Now, relativePath);
+                owner.DbClient.AddDeleted(item.SaveDirectoryName, numberedRelativePath, DateTime.Now, relativePath);
             }
         }
 
