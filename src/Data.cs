@@ -32,10 +32,9 @@ namespace prirolor
             }
         }
 
-        public new Data Clone()
+        public Data Clone()
         {
-            Data clone = (Data)MemberwiseClone();
-            return clone;
+            return (Data)MemberwiseClone();
         }
 
         object ICloneable.Clone()

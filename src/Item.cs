@@ -48,7 +48,7 @@ namespace prirolor
 			return c;
 		}
 
-		#region ICloneable 메버들
+		#region ICloneable メンバ
 		object ICloneable.Clone()
 		{
 			return Clone();

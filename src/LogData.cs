@@ -25,10 +25,10 @@ namespace prirolor
             }
         }
 
-        public new LogData Clone()
+        public LogData Clone()
         {
             LogData clone = (LogData)MemberwiseClone();
-            clone.Items = Toolkit.Utility.Clone<LogDataItem>(Items);
+            clone.Items = Toolkit.Utility.Clone(Items);
             return clone;
         }
 
@@ -57,18 +57,17 @@ namespace prirolor
         {
         }
 
-        public LogDataItem(LogDataItemType t, string m, string di)
+        public LogDataItem(LogDataItemType type, string message, string debugInfo)
         {
             DateTime = DateTime.Now;
-            Type = t;
-            Message = m;
-            DebugInfo = di;
+            Type = type;
+            Message = message;
+            DebugInfo = debugInfo;
         }
 
-        public new LogDataItem Clone()
+        public LogDataItem Clone()
         {
-            LogDataItem clone = (LogDataItem)MemberwiseClone();
-            return clone;
+            return (LogDataItem)MemberwiseClone();
         }
 
         object ICloneable.Clone()

@@ -13,26 +13,25 @@ namespace prirolor
         {
         }
 
-        public Pattern(string p, PatternType t)
+        public Pattern(string patternString, PatternType patternType)
         {
-            PatternString = p;
-            this.PatternType = t;
+            PatternString = patternString;
+            this.PatternType = patternType;
         }
 
         public Pattern Clone()
         {
-            Pattern p = (Pattern)this.MemberwiseClone();
-            return (p);
+            return (Pattern)this.MemberwiseClone();
         }
 
         object ICloneable.Clone()
         {
-            return (Clone());
+            return Clone();
         }
 
         public override string ToString()
         {
-            return (PatternString);
+            return PatternString;
         }
 
         public IMatcher CreateMatcher()
