@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using Toolkit;
 using System.Windows.Forms;
 
