@@ -26,9 +26,15 @@ namespace prirolor
 
 			lock (owner.Logger.Data)
 			{
+				this.logListView.BeginUpdate();
 				foreach (LogDataItem item in owner.Logger.Data.Items)
 				{
 					AddLogItem(item);
+				}
+				this.logListView.EndUpdate();
+				if (this.logListView.Items.Count > 0)
+				{
+					this.logListView.Items[this.logListView.Items.Count - 1].EnsureVisible();
 				}
 				owner.Logger.LogAdded += logger_LogAdded;
 			}
